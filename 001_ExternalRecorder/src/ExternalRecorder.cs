@@ -19,6 +19,7 @@ namespace ExternalRecorder
         private ChannelTuning currentTuning;
         private RecordingStatus currentStatus = RecordingStatus.NOT_STARTED;
         private Process process;
+        private int minutes;
 
 
         public ExternalRecorder()
@@ -81,6 +82,8 @@ namespace ExternalRecorder
             else
                 parameters = parameters.Replace("{filename}", filename);
 
+            parameters = parameters.Replace("{minutes}", minutes.ToString());
+
             Logger.Verbose("ExternalRecorder[" + GetHashCode() + "]: startProgram-Process.Start('"
                 + config.executable + "','" + parameters + "')");
 
@@ -121,6 +124,7 @@ namespace ExternalRecorder
                 + ",channelTuning:=" + repr(channelTuning)
                 + ")");
 
+            this.minutes = minutes;
             // this.config is required here because the parameter named config hides the field.
             startProgram(this.config.recordingParameters, filename, channelTuning, false);
         }

@@ -50,6 +50,7 @@ namespace ExternalRecorder
         {
             Logger.Verbose("ExternalRecorderConfig[" + GetHashCode() + "]: Save("
                 + captureSourceOID + ")");
+            oid = captureSourceOID;
             Config.getConfig().Save(captureSourceOID, this);
         }
 

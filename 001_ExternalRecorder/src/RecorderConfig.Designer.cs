@@ -239,6 +239,7 @@ namespace ExternalRecorder
             captureSource.previewParameters = textBoxPreviewParameters.Text;
             captureSource.threeDigit = checkBoxThreeDigit.Checked;
             captureSource.zeroPad = checkBoxZeroPad.Checked;
+            captureSource.Save(null, captureSource.oid);
         }
 
         private void buttonBrowse_Click(object sender, System.EventArgs e)

@@ -384,7 +384,7 @@ namespace RecorderTest
 			RecordingStatusTimer.Enabled = false;
 			// Stops an active recording on close so the plug-in can finish the file. The timer is
 			// disabled first so no tick runs against a stopping source.
-			if (recordingSource != null && recordingSource.getRecordingStatus() == IRecordingSource.RecordingStatus.Recording)
+			if (recordingSource != null && recordingSource.getRecordingStatus() == IRecordingSource.RecordingStatus.RECORDING)
 				recordingSource.stopRecording();
 		}
 		
