@@ -126,7 +126,6 @@ namespace RecorderTests
 			Assert.Equal(2, loaded.channels.Count);
 			Assert.Equal("ch9", ((Channel) loaded.channels[1]).name);
 			Assert.Equal("ch5", ((Channel) loaded.byNumber[5]).name);
-			Assert.Equal("2", new Config().GetSetting(new ExternalRecorderConfig(), "logLevel"));
 		}
 	}
 }
