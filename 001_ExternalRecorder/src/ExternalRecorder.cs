@@ -92,6 +92,8 @@ namespace ExternalRecorder
             // Only recording runs hidden; the preview program's window is shown.
             if (!previewMode)
                 processstartinfo.WindowStyle = ProcessWindowStyle.Hidden;
+            if (process != null)
+                process.Dispose();
             process = Process.Start(processstartinfo);
             process.PriorityClass = ProcessPriorityClass.Idle;
 

@@ -78,16 +78,23 @@ namespace RecorderHelper
 			if (!mutex.WaitOne(5000, false))
 				throw new ApplicationException("Could not acquire RecorderHelper mutex");
 
-			// Reload under the mutex so that changes another process saved since this one cached
-			// the file are kept, not overwritten by a stale copy.
-			LoadFromFile(true);
+			try
+			{
+				// Reload under the mutex so that changes another process saved since this one cached
+				// the file are kept, not overwritten by a stale copy.
+				LoadFromFile(true);
 
-			XmlNode node = ConvertObjectToNode(config);
+				XmlNode node = ConvertObjectToNode(config);
 
-			captureSourceNodes[captureSourceOID] = node;
+				captureSourceNodes[captureSourceOID] = node;
 
-			SaveToFile();
-			mutex.ReleaseMutex();
+				SaveToFile();
+			}
+			finally
+			{
+				mutex.ReleaseMutex();
+				mutex.Close();
+			}
 		}
 
 		public void Delete(int captureSourceOID)
@@ -98,12 +105,19 @@ namespace RecorderHelper
 			if (!mutex.WaitOne(5000, false))
 				throw new ApplicationException("Could not acquire RecorderHelper mutex");
 
-			LoadFromFile(true);
+			try
+			{
+				LoadFromFile(true);
 
-			captureSourceNodes.Remove(captureSourceOID);
+				captureSourceNodes.Remove(captureSourceOID);
 
-			SaveToFile();
-			mutex.ReleaseMutex();
+				SaveToFile();
+			}
+			finally
+			{
+				mutex.ReleaseMutex();
+				mutex.Close();
+			}
 		}
 
 		private object CopyNodeToObject(XmlNode node, object value)

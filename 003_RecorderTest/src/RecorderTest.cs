@@ -424,10 +424,9 @@ namespace RecorderTest
 				Assembly recorderAssembly = Assembly.LoadFile(FileName);
 				foreach (Type type in recorderAssembly.GetExportedTypes())
 				{
-					// Skips the interface itself and keeps only types that implement it. Abstract
-					// types would make CreateInstance throw, which the catch below swallows for
-					// the whole file.
-					if (type != typeof(IRecordingSourceConfiguration) && typeof(IRecordingSourceConfiguration).IsAssignableFrom(type))
+					// Skips the interface itself and abstract types, which CreateInstance cannot
+					// make, and keeps only types that implement it.
+					if (type != typeof(IRecordingSourceConfiguration) && !type.IsAbstract && typeof(IRecordingSourceConfiguration).IsAssignableFrom(type))
 					{
 						Recorder recorder;
 						// This instance exists only to read the display name. Create makes a fresh
@@ -460,6 +459,9 @@ namespace RecorderTest
 
 		private void CreateButton_Click(object sender, System.EventArgs e)
 		{
+			// With no recorder found there is nothing to create.
+			if (RecorderComboBox.SelectedItem == null)
+				return;
 			Type recordingSourceType = ((Recorder) RecorderComboBox.SelectedItem).type;
 			recordingSourceConfig = Activator.CreateInstance(recordingSourceType) as IRecordingSourceConfiguration;
 			// int.Parse throws on empty or non-numeric text. The same applies to every channel and

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Data.OleDb;
+using System.IO;
+using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using ExternalRecorder;
@@ -86,6 +88,25 @@ namespace RecorderTests
 			Assert.Null(doc.SelectSingleNode("settings/captureSources/captureSource[@oid='3']"));
 			Assert.NotNull(doc.SelectSingleNode("settings/captureSources/captureSource[@oid='12']"));
 			Assert.Equal("2", doc.SelectSingleNode("settings/globalSettings/ExternalRecorder/logLevel").InnerText);
+		}
+
+		[Fact]
+		public void SaveAndDelete_ThatFailOnAMalformedFile_LeaveTheFileUnlocked()
+		{
+			File.WriteAllText(Harness.ConfigFile, "<settings>");
+			Assert.Throws<XmlException>(delegate { Harness.NewConfig("a", "a", false, false).Save(null, 3); });
+			Assert.Throws<XmlException>(delegate { new ExternalRecorderConfig().Delete(null, 3); });
+			Harness.WriteConfigFile(Globals);
+
+			Exception failure = null;
+			Thread otherProgram = new Thread(delegate()
+			{
+				try { Harness.NewConfig("b", "b", false, false).Save(null, 12); }
+				catch (Exception e) { failure = e; }
+			});
+			otherProgram.Start();
+			otherProgram.Join();
+			Assert.Null(failure);
 		}
 
 		[Fact]

@@ -172,8 +172,9 @@ namespace RecorderTests
 				window.Create(Window.PlugIn, 9);
 				window["ChannelTextBox"].Text = "5";
 				window.Click("PreviewButton");
-				Process first = window.Program;
-				Assert.Equal("-p 5", first.StartInfo.Arguments);
+				Assert.Equal("-p 5", window.Program.StartInfo.Arguments);
+				// The plug-in disposes the Process object that it replaces, so the test keeps its own.
+				Process first = Process.GetProcessById(window.Program.Id);
 				window["ChannelTextBox"].Text = "12";
 				window.Click("ReTuneButton");
 				Assert.True(first.WaitForExit(5000));
