@@ -53,33 +53,31 @@ namespace ExternalRecorder
             if (channelTuning != null)
                 currentTuning = channelTuning;
 
-            string c ;
+            string channel;
             // The channel is padded only when zeroPad is set: 7 becomes "07", or "007" with
             // threeDigit. threeDigit has no effect without zeroPad. Longer numbers are never cut:
             // 1234 with "000" stays "1234".
             if (config.zeroPad)
             {
                 if (config.threeDigit)
-                  c = currentTuning.analogChannelNumber.ToString("000");
+                  channel = currentTuning.analogChannelNumber.ToString("000");
                 else
-                  c = currentTuning.analogChannelNumber.ToString("00");
+                  channel = currentTuning.analogChannelNumber.ToString("00");
             }
             else
             {
-                c = currentTuning.analogChannelNumber.ToString();
+                channel = currentTuning.analogChannelNumber.ToString();
             }
 
             // With no {channel} placeholder, the channel is appended after a space. For example,
             // "-x" with channel 7 becomes "-x 7".
             if (parameters.IndexOf("{channel}") == -1)
-                parameters = parameters + " " + c;
+                parameters = parameters + " " + channel;
             else
-                parameters = parameters.Replace("{channel}", c);
+                parameters = parameters.Replace("{channel}", channel);
 
             // Without a {filename} placeholder, the file name is not passed to the program at all.
-            if (parameters.IndexOf("{filename}") == -1) {
-            }
-            else
+            if (parameters.IndexOf("{filename}") != -1)
                 parameters = parameters.Replace("{filename}", filename);
 
             parameters = parameters.Replace("{minutes}", minutes.ToString());
@@ -87,14 +85,13 @@ namespace ExternalRecorder
             Logger.Verbose("ExternalRecorder[" + GetHashCode() + "]: startProgram-Process.Start('"
                 + config.executable + "','" + parameters + "')");
 
-            ProcessStartInfo processstartinfo ;
-            processstartinfo = new ProcessStartInfo(config.executable, parameters);
+            ProcessStartInfo processStartInfo = new ProcessStartInfo(config.executable, parameters);
             // Only recording runs hidden; the preview program's window is shown.
             if (!previewMode)
-                processstartinfo.WindowStyle = ProcessWindowStyle.Hidden;
+                processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             if (process != null)
                 process.Dispose();
-            process = Process.Start(processstartinfo);
+            process = Process.Start(processStartInfo);
             process.PriorityClass = ProcessPriorityClass.Idle;
 
             if (!previewMode)
