@@ -350,8 +350,8 @@ namespace RecorderTest
 			this.Controls.Add(this.PlayFileButton);
 			this.Name = "RecorderTest";
 			this.Text = "Recorder Plugin Test";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
-			this.Load += new System.EventHandler(this.Form1_Load);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.RecorderTest_Closing);
+			this.Load += new System.EventHandler(this.RecorderTest_Load);
 			this.ResumeLayout(false);
 
 		}
@@ -366,7 +366,7 @@ namespace RecorderTest
 			Application.Run(new RecorderTest());
 		}
 		
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void RecorderTest_Load(object sender, System.EventArgs e)
 		{
 			// config.exe is optional. If it is absent, only the plug-in assemblies are searched
 			// for configuration forms.
@@ -379,7 +379,7 @@ namespace RecorderTest
 			RecorderComboBox.DataSource = recorders;
 		}
 		
-		private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void RecorderTest_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			RecordingStatusTimer.Enabled = false;
 			// Stops an active recording on close so the plug-in can finish the file. The timer is

@@ -61,7 +61,7 @@ namespace RecorderTests
 			try
 			{
 				RecorderTest.RecorderTest form = new RecorderTest.RecorderTest();
-				Harness.Call(form, "Form1_Load", null, EventArgs.Empty);
+				Harness.Call(form, "RecorderTest_Load", null, EventArgs.Empty);
 				ArrayList names = new ArrayList();
 				foreach (object recorder in (ArrayList) Harness.Get(form, "recorders"))
 					names.Add(recorder.ToString());
