@@ -569,9 +569,7 @@ namespace RecorderTest
 						object argument = parameterType.GetConstructors()[0].Invoke(Args);
 						Args = new object[]{"RecorderTest", argument};
 						form = (Form) constructor.Invoke(Args);
-						if (form.ShowDialog() == DialogResult.OK)
-						{
-						}
+						form.ShowDialog();
 					}
 					catch (Exception ex)
 					{
@@ -618,8 +616,8 @@ namespace RecorderTest
 		private void PreviewButton_Click(object sender, System.EventArgs e)
 		{	
 			int result;
-			ChannelTuning dummy = new ChannelTuning(int.Parse(ChannelTextBox.Text), null);
-			PreviewGraph previewGraph = recordingSource.getPreviewGraph(dummy);
+			ChannelTuning channelTuning = new ChannelTuning(int.Parse(ChannelTextBox.Text), null);
+			PreviewGraph previewGraph = recordingSource.getPreviewGraph(channelTuning);
 			// A zero pointer means the plug-in built no preview graph. Nothing is rendered, but
 			// the buttons still switch to the recording state below.
 			if (previewGraph.graphBuilder != IntPtr.Zero)
@@ -678,8 +676,8 @@ namespace RecorderTest
 		
 		private void ReTuneButton_Click(object sender, System.EventArgs e)
 		{
-			ChannelTuning ChannelTuning = new ChannelTuning(int.Parse(ChannelTextBox.Text), null);
-			recordingSource.setPreviewToChannel(ChannelTuning);
+			ChannelTuning channelTuning = new ChannelTuning(int.Parse(ChannelTextBox.Text), null);
+			recordingSource.setPreviewToChannel(channelTuning);
 		}
 
 		private void StopRecordingButton_Click(object sender, System.EventArgs e)
@@ -742,14 +740,14 @@ namespace RecorderTest
 		private void AssemblyListButton_Click(object sender, System.EventArgs e)
 		{
 			Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-			String Assemblynames=string.Empty;
+			String assemblyNames=string.Empty;
 			
 			for (int i = 0; i < assemblies.Length; i++)
 			{
 				Assembly assembly = assemblies[i];
-				Assemblynames=Assemblynames+assembly.FullName+"\n";
+				assemblyNames=assemblyNames+assembly.FullName+"\n";
 			}
-			MessageBox.Show(Assemblynames,"Assemblies loaded in the CurrentDomain");
+			MessageBox.Show(assemblyNames,"Assemblies loaded in the CurrentDomain");
 		}
 
 		private void PlayFileButton_Click(object sender, System.EventArgs e)
