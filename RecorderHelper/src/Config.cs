@@ -220,7 +220,7 @@ namespace RecorderHelper
 					if (attrNode != null)
 					{
 						Logger.Verbose("RecorderHelperConfig: LoadAttribute: " + nodeAttributeName + "=" + attrNode.Value);
-						valueToAssign = attrNode.Value.ToString();
+						valueToAssign = attrNode.Value;
 					}
 					else
 						Logger.Verbose("RecorderHelperConfig: LoadAttribute: Missing!: " + nodeAttributeName);
